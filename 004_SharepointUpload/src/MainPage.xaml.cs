@@ -328,7 +328,7 @@ namespace SharepointUpload
 
                     break;
 
-                case "Microsoft.SharePoint.SPFieldBoolean":
+                case "Boolean":
                     //CheckBox on/off
                     contentFields.RowDefinitions.Add(row);
                     fieldLabel.Content = field.Title;
@@ -384,7 +384,7 @@ namespace SharepointUpload
 
                     break;
 
-                case "Microsoft.SharePoint.SPFieldCurrency":
+                case "Currency":
                     //Currency
                     contentFields.RowDefinitions.Add(row);
                     fieldLabel.Content = field.Title;

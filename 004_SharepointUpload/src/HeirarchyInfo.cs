@@ -1,0 +1,6 @@
+namespace SharepointUpload
+{
+    public class HeirarchyInfo
+    {
+    }
+}
