@@ -119,6 +119,7 @@ namespace ExtendedTreeView.ExtendedTreeView
         protected override void CreateChildControls()
         {
             base.CreateChildControls();
+            this.ParseIgnoredFieldsFile();
             #region init
                 /*Initializes the Hierarchy Data Source Control.
                  * We are using it to create drill down
@@ -319,9 +320,9 @@ namespace ExtendedTreeView.ExtendedTreeView
                 string fieldToIgnore = s;
                 try
                 {
-                    // Only space characters are trimmed. Tabs and line breaks stay part of the
-                    // title and then never match a column.
-                    fieldToIgnore = fieldToIgnore.TrimStart(' ');
+                    // White space is trimmed, tabs and line breaks too, so the title matches a
+                    // column.
+                    fieldToIgnore = fieldToIgnore.TrimStart();
                 }
                 catch (Exception ex)
                 {
@@ -329,7 +330,7 @@ namespace ExtendedTreeView.ExtendedTreeView
                 }
                 try
                 {
-                    fieldToIgnore = fieldToIgnore.TrimEnd(' ');
+                    fieldToIgnore = fieldToIgnore.TrimEnd();
                 }
                 catch (Exception ex)
                 {
@@ -498,7 +499,6 @@ namespace ExtendedTreeView.ExtendedTreeView
                                 //Uneventful
                             }
                         }
-                        node.ChildNodes.AddAt(i, child);
                     }
                     catch(Exception e)
                     {
