@@ -75,6 +75,11 @@ namespace SharePointHost
             return uri.Host;
         }
 
+        public override int GetLocalPort()
+        {
+            return uri.Port;
+        }
+
         public override string GetKnownRequestHeader(int index)
         {
             return index == HeaderHost ? uri.Authority : base.GetKnownRequestHeader(index);
