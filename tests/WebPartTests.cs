@@ -66,7 +66,7 @@ namespace Tests
         [Fact]
         public void FieldsNamedInTheIgnoredFieldsFileAreLeftOut()
         {
-            bool made = !Directory.Exists("/_layouts/ExtendedTreeView");
+            bool made = !Directory.Exists("/_layouts");
             Directory.CreateDirectory("/_layouts/ExtendedTreeView");
             File.WriteAllText("/_layouts/ExtendedTreeView/IgnoredFields.txt", "Category,\tDoc Status\n");
             try
