@@ -7,7 +7,7 @@ using System.Xml.Linq;
 
 namespace Microsoft.SharePoint.Administration
 {
-    public enum SPUrlZone { Default, Intranet, Internet, Custom, Extranet }
+    public enum SPUrlZone { Default }
 
     public class SPFarm
     {

@@ -14,7 +14,7 @@ using Microsoft.SharePoint.Workflow;
 
 namespace Microsoft.SharePoint
 {
-    public enum SPViewScope { Default, Recursive, RecursiveAll, FilesOnly }
+    public enum SPViewScope { Default, Recursive, RecursiveAll }
 
     public enum SPCustomizedPageStatus { None, Uncustomized, Customized }
 
@@ -113,7 +113,7 @@ namespace Microsoft.SharePoint
 
         public SPView DefaultView
         {
-            get { return new SPView(element.Element("View"), Fields); }
+            get { return new SPView(element.Element("View")); }
         }
 
         public string DefaultViewUrl
@@ -177,12 +177,10 @@ namespace Microsoft.SharePoint
     public class SPView
     {
         readonly XElement element;
-        readonly SPFieldCollection fields;
 
-        internal SPView(XElement element, SPFieldCollection fields)
+        internal SPView(XElement element)
         {
             this.element = element;
-            this.fields = fields;
         }
 
         public SPViewFieldCollection ViewFields
