@@ -54,10 +54,12 @@ namespace Tests
         }
 
         [Fact]
-        public void Receiver006LeavesAnUnhandledTemplateAsItWas()
+        public void ReceiversLeaveAnUnhandledTemplateAsItWas()
         {
             Assert.Equal(Web("http://portal.test/wiki", "WIKI#0", "/_catalogs/masterpage/v4.master", "/_catalogs/masterpage/v4.master", "", ""),
                 Run.Host(Farm, "provision", "http://portal.test", "wiki", "WIKI#0", Receiver006));
+            Assert.Equal(Web("http://portal.test/blog", "BLOG#0", "/_catalogs/masterpage/v4.master", "/_catalogs/masterpage/v4.master", "", ""),
+                Run.Host(Farm, "provision", "http://portal.test", "blog", "BLOG#0", Receiver001));
         }
     }
 }

@@ -51,6 +51,8 @@ namespace Tests
             Assert.Contains("/_layouts/images/openfold.gif", Row(html, "Reports [7]"));
             Assert.Contains("alt=\"Collapse Reports [7]\"", Row(html, "Reports [7]"));
             Assert.DoesNotContain("openfold.gif", Row(html, "Policies [1]"));
+            // Folder slashes encoded in upper case, as browsers send them.
+            Assert.Contains("/_layouts/images/openfold.gif", Row(Run.Host(Farm, "render", ReportsPage.Replace("%2f", "%2F"), TreeView), "Reports [7]"));
         }
 
         [Fact]
@@ -66,18 +68,17 @@ namespace Tests
         [Fact]
         public void FieldsNamedInTheIgnoredFieldsFileAreLeftOut()
         {
-            bool made = !Directory.Exists("/_layouts");
-            Directory.CreateDirectory("/_layouts/ExtendedTreeView");
-            File.WriteAllText("/_layouts/ExtendedTreeView/IgnoredFields.txt", "Category,\tDoc Status\n");
+            // The host serves the _layouts folder beside it as the application's /_layouts.
+            string layouts = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "_layouts");
+            Directory.CreateDirectory(Path.Combine(layouts, "ExtendedTreeView"));
+            File.WriteAllText(Path.Combine(layouts, "ExtendedTreeView", "IgnoredFields.txt"), "Category,\tDoc Status\n");
             try
             {
                 Assert.Equal(new[] { "Region", "North [5]", "South [2]", "West [1]" }, NodeTexts(Run.Host(Farm, "render", ReportsPage, TreeView)).Skip(7));
             }
             finally
             {
-                File.Delete("/_layouts/ExtendedTreeView/IgnoredFields.txt");
-                if (made)
-                    Directory.Delete("/_layouts", true);
+                Directory.Delete(layouts, true);
             }
         }
 
@@ -94,11 +95,12 @@ namespace Tests
         }
 
         [Fact]
-        public void SilverlightViewerShowsTheXapTenPixelsSmallerThanThePart()
+        public void SilverlightViewerShowsTheXapTenPixelsSmallerThanThePartOrFillsAPartWithoutASize()
         {
             string html = Run.Host(Farm, "render", "http://portal.test/default.aspx", SLHost, "SlViewer=/ClientBin/Upload.xap", "Width=400px", "Height=300px");
             Assert.Contains("width=\"390px\" height=\"290px\"", html);
             Assert.Contains("<param name=\"source\" value=\"/ClientBin/Upload.xap\" />", html);
+            Assert.Contains("width=\"100%\" height=\"100%\"", Run.Host(Farm, "render", "http://portal.test/default.aspx", SLHost, "SlViewer=/ClientBin/Upload.xap"));
         }
 
         [Fact]

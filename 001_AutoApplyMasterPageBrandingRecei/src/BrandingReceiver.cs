@@ -48,9 +48,8 @@ namespace AutoApplyMasterPage.BrandingReceiver
                 web.CustomMasterUrl = parwebt.CustomMasterUrl;
                 web.Update();
                 web.AllowUnsafeUpdates = false;
-                // The parent web is opened by this call, so it is disposed here once its URLs have
-                // been copied.
-                parwebt.Dispose();
+                // The parent web belongs to the child web, which disposes it, so it is not
+                // disposed here.
 
         }
             catch(Exception)
@@ -61,11 +60,11 @@ namespace AutoApplyMasterPage.BrandingReceiver
         public bool UnhandledTemplate(string Template)
         {
             //The template must be all caps to match here.
-            if (!Template.Contains("STS") || !Template.Contains("BLANKINTERNET") || Template.Contains("BLOG") || Template.Contains("WIKI") || Template.Contains("MPS") || Template.Contains("PUBLISHING"))
+            if (!(Template.Contains("STS") || Template.Contains("BLANKINTERNET")) || Template.Contains("BLOG") || Template.Contains("WIKI") || Template.Contains("MPS") || Template.Contains("PUBLISHING"))
             {
-                return false;
+                return true;
             }
-            return true;
+            return false;
         }
     }
 }

@@ -38,9 +38,10 @@ namespace SilverlightViewer.WebPart
             base.OnPreRender(e);
 
             // Converted here rather than in the setters so values assigned any time before
-            // rendering, including in CreateChildControls, reach the markup; 390 becomes "390px".
-            parseHeight = height.ToString() + "px";
-            parseWidth = width.ToString() + "px";
+            // rendering, including in CreateChildControls, reach the markup; 390 becomes "390px",
+            // and a size of zero or less, which no viewer can have, fills the part ("100%").
+            parseHeight = height > 0 ? height.ToString() + "px" : "100%";
+            parseWidth = width > 0 ? width.ToString() + "px" : "100%";
             
             
         }
@@ -88,7 +89,8 @@ namespace SilverlightViewer.WebPart
                     ctl.silverlightLocation = SlViewer;
                     // Unit.Value is in the unit the editor chose (pixels here by assumption), so
                     // subtracting 10 shrinks the viewer by that many units; a web part width of
-                    // 400 gives 390. An unset Width has Value 0, giving -10.
+                    // 400 gives 390. An unset Width has Value 0, giving -10, and the viewer then
+                    // fills the part.
                     ctl.width = this.Width.Value - 10;
                     ctl.height = this.Height.Value - 10;
 

@@ -75,6 +75,7 @@ namespace SharepointUpload
         public void getWebInfoFailed(object sender, ClientRequestFailedEventArgs e)
         {
             String failstring = e.Message;
+            Dispatcher.BeginInvoke(() => FailedMessage(failstring));
         }
 
         public void getListInfoFailed(object sender, ClientRequestFailedEventArgs e)
@@ -124,7 +125,8 @@ namespace SharepointUpload
 
         private void UploadFileSuccess(object sender, ClientRequestSucceededEventArgs e)
         {
-            uploadedFilesComplete = uploadedFilesComplete + 1;
+            // Callbacks come on worker threads, so the count is raised atomically.
+            Interlocked.Increment(ref uploadedFilesComplete);
             Dispatcher.BeginInvoke(AddedFileSucceedMessage);
         }
 
@@ -147,11 +149,19 @@ namespace SharepointUpload
         private void UploadFileFailed(object sender, ClientRequestFailedEventArgs e)
         {
             String failstring = e.Message;
+            // A failed upload is finished too, so MonitorUploads stops waiting for it.
+            Interlocked.Increment(ref uploadedFilesComplete);
+            Dispatcher.BeginInvoke(() => FailedMessage(failstring));
+        }
+
+        private void FailedMessage(string failstring)
+        {
+            statusLbl.Content = "Error: " + failstring;
+            statusLbl.Visibility = Visibility.Visible;
         }
 
         private void GetFolderSuccess(object sender, ClientRequestSucceededEventArgs e)
         {
-            Dispatcher.BeginInvoke(AddedListItemSucceedMessage);
         }
 
         private void GetFolderFailed(object sender, ClientRequestFailedEventArgs e)
@@ -325,6 +335,8 @@ namespace SharepointUpload
                     lookupCmbo.Foreground = defaultForeGround;
                     lookupCmbo.Name = field.Title;
                     lookupCmbo.Width = ctrlWidth;
+                    uiCollection.Add(lookupCmbo);
+                    contentFields.Children.Add(lookupCmbo);
 
                     break;
 
@@ -652,7 +664,8 @@ namespace SharepointUpload
                     
                     if (selectedFolder == null)
                     {
-                        newFile.Url = context.Site.Url + selectedFolder.ServerRelativeUrl + "/" + fileToUpload.Name;
+                        // A bare file name is relative to the folder that the file is added to.
+                        newFile.Url = fileToUpload.Name;
                         uploadFile = selectedList.RootFolder.Files.Add(newFile);
                     }
 
@@ -711,7 +724,8 @@ namespace SharepointUpload
                         {
                             case "System.Windows.Controls.TextBox":
                                 TextBox stringBox = fieldObj as TextBox;
-                                if (stringBox.Text != "")
+                                // The prompts of the number and web address boxes are no values.
+                                if (stringBox.Text != "" && stringBox.Text != "Enter Number..." && stringBox.Text != "Enter Web Address...")
                                 {
                                     file.ListItemAllFields[curField.StaticName] = stringBox.Text;
                                 }
@@ -757,6 +771,7 @@ namespace SharepointUpload
             }
 
             fileDlg = new OpenFileDialog();
+            uploadedFiles.Clear();
 
         }
 
@@ -773,7 +788,8 @@ namespace SharepointUpload
                     {                        
                         case "System.Windows.Controls.TextBox":
                             TextBox stringBox = fieldObj as TextBox;
-                            if (stringBox.Text != "")
+                            // The prompts of the number and web address boxes are no values.
+                            if (stringBox.Text != "" && stringBox.Text != "Enter Number..." && stringBox.Text != "Enter Web Address...")
                             {
                                 newUpdatedItem[curField.StaticName] = stringBox.Text;
                             }

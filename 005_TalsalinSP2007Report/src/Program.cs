@@ -65,12 +65,12 @@ namespace Talsalin.SP2007.Report
                     SPUser SecondaryOwner = Site.SecondaryContact;
 
                     //add entry on site level to log
-                    string data = "\"" + web.Title + "\"," + Site.MakeFullUrl(web.Url) + "\"," + Site.Owner.Email +  "\",";
+                    string data = "\"" + web.Title + "\",\"" + Site.MakeFullUrl(web.Url) + "\",\"" + Site.Owner.Email +  "\",\"";
                     if (SecondaryOwner != null)
                     {
                         data += Site.SecondaryContact.Email;
                     }
-                    data += "\"," + webs + "\"," + Site.ContentDatabase.Name;
+                    data += "\",\"" + webs + "\",\"" + Site.ContentDatabase.Name + "\"";
                     try
                     {
                         // The file is opened in append mode for each entry, so rows from earlier
@@ -148,8 +148,8 @@ namespace Talsalin.SP2007.Report
             try
             {
                 //parse web object
-                string data = "\"" + GetVal(Web.Title) + "\"," + GetVal(Web.Url) + "\"," +
-                    GetVal(Web.WebTemplate) + "\"," + GetVal(Web.HasUniquePerm).ToString() + "\",";
+                string data = "\"" + GetVal(Web.Title) + "\",\"" + GetVal(Web.Url) + "\",\"" +
+                    GetVal(Web.WebTemplate) + "\",\"" + GetVal(Web.HasUniquePerm).ToString() + "\",\"";
 
                 // An owner is looked up only for sub-sites with their own permissions. Inherited
                 // sites and the root web leave this column empty, and the site report already
@@ -157,12 +157,13 @@ namespace Talsalin.SP2007.Report
                 if (Web.HasUniquePerm && !Web.IsRootWeb)
                 {
                     SPGroup group = Web.AssociatedOwnerGroup;
-                    if (group != null)
+                    // A group owned by another group has no owner's email to write.
+                    if (group != null && group.Owner is SPUser)
                     {
                         data += ((SPUser)group.Owner).Email;
                     }
                 }
-                data += "\",";
+                data += "\",\"";
 
                 string templates = "";
                 foreach (SPWorkflowTemplate template in Web.WorkflowTemplates)
@@ -171,10 +172,10 @@ namespace Talsalin.SP2007.Report
                     // templates give "A|id1;B|id2;".
                     templates += GetVal(template.Name) + "|" + template.BaseId + ";";
                 }
-                data = data + templates + "\",";
+                data = data + templates + "\",\"";
 
-                data = data + Web.LastItemModifiedDate.ToShortDateString() + "\",";
-                data = data + GetVal(Web.IsADEmailEnabled).ToString() + "\",";
+                data = data + Web.LastItemModifiedDate.ToShortDateString() + "\",\"";
+                data = data + GetVal(Web.IsADEmailEnabled).ToString() + "\",\"";
 
                 //scan all lists for email, templates, and item count
                 string lists = "";
@@ -208,7 +209,7 @@ namespace Talsalin.SP2007.Report
                         lists = lists + "Error processing list: " + list.Title;
                     }
                 }
-                data = data + lists;
+                data = data + lists + "\",\"";
 
                 //scan index pages
                 string files = "";
@@ -231,15 +232,19 @@ namespace Talsalin.SP2007.Report
                                 pagesCustomized = true;
 
                             // Shared scope returns the web parts as all users see them, without
-                            // any one user's personalization.
-                            SPLimitedWebPartManager mgr = file.GetLimitedWebPartManager(PersonalizationScope.Shared);
-                            
-                            foreach (Microsoft.SharePoint.WebPartPages.WebPart webpart in mgr.WebParts)
+                            // any one user's personalization. The manager and the web it opens
+                            // are both disposed once the page's web parts are read.
+                            using (SPLimitedWebPartManager mgr = file.GetLimitedWebPartManager(PersonalizationScope.Shared))
+                            using (mgr.Web)
                             {
-                                // Each web part adds DisplayTitle|Hidden|IsClosed|assembly| after
-                                // the page's Name|Url|Status| fields.
-                                files = files + webpart.DisplayTitle + "|" + webpart.Hidden.ToString() + "|" +
-                                    webpart.IsClosed.ToString() + "|" + webpart.GetType().Assembly + "|";
+                                // Plain ASP.NET web parts stand on the page beside SharePoint's.
+                                foreach (System.Web.UI.WebControls.WebParts.WebPart webpart in mgr.WebParts)
+                                {
+                                    // Each web part adds DisplayTitle|Hidden|IsClosed|assembly| after
+                                    // the page's Name|Url|Status| fields.
+                                    files = files + webpart.DisplayTitle + "|" + webpart.Hidden.ToString() + "|" +
+                                        webpart.IsClosed.ToString() + "|" + webpart.GetType().Assembly + "|";
+                                }
                             }
 
                             // This ';' closes the page entry, so each page ends with ';' however
@@ -252,7 +257,7 @@ namespace Talsalin.SP2007.Report
                         files = files + "Error processing file: " + file.Name;
                     }
                 }
-                data = data + pagesCustomized.ToString() + "\"," + files;
+                data = data + pagesCustomized.ToString() + "\",\"" + files + "\"";
 		
 
                 //write report entry for web

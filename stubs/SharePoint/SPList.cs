@@ -430,7 +430,7 @@ namespace Microsoft.SharePoint
 
         public SPLimitedWebPartManager GetLimitedWebPartManager(System.Web.UI.WebControls.WebParts.PersonalizationScope scope)
         {
-            return new SPLimitedWebPartManager(element.Elements("WebPart"));
+            return new SPLimitedWebPartManager(element.Elements("WebPart"), new SPWeb(web.Element));
         }
     }
 }

@@ -73,14 +73,23 @@ namespace Microsoft.SharePoint
         internal readonly XElement Element;
         // Property changes wait here until Update writes them to the farm.
         readonly Dictionary<string, string> changes = new Dictionary<string, string>();
+        bool disposed;
 
         internal SPWeb(XElement element)
         {
             Element = element;
         }
 
+        /// <summary>A disposed web can't be read or saved any more.</summary>
+        void CheckNotDisposed()
+        {
+            if (disposed)
+                throw new InvalidOperationException("This SPWeb has been disposed and can no longer be used.");
+        }
+
         string Get(string name)
         {
+            CheckNotDisposed();
             string value;
             return changes.TryGetValue(name, out value) ? value : (string)Element.Attribute(name);
         }
@@ -153,6 +162,7 @@ namespace Microsoft.SharePoint
 
         public void Update()
         {
+            CheckNotDisposed();
             foreach (KeyValuePair<string, string> change in changes)
                 Element.SetAttributeValue(change.Key, change.Value);
             changes.Clear();
@@ -174,7 +184,10 @@ namespace Microsoft.SharePoint
             get
             {
                 XElement group = Element.Element("OwnerGroup");
-                return group == null ? null : new SPGroup(new SPUser((string)group.Attribute("OwnerEmail")));
+                if (group == null)
+                    return null;
+                // The group is owned by a user (OwnerEmail) or by another group (OwnerGroup names it).
+                return new SPGroup(group.Attribute("OwnerGroup") != null ? (SPPrincipal)new SPGroup(null) : new SPUser((string)group.Attribute("OwnerEmail")));
             }
         }
 
@@ -228,6 +241,7 @@ namespace Microsoft.SharePoint
 
         public void Dispose()
         {
+            disposed = true;
         }
     }
 

@@ -3,28 +3,25 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Reflection;
 using System.Xml.Linq;
 
 namespace Microsoft.SharePoint.WebPartPages
 {
     public class WebPart : System.Web.UI.WebControls.WebParts.WebPart
     {
-        /// <summary>The title where one is set, as SharePoint on .NET gives it (Mono's gives "Untitled" always).</summary>
-        public new string DisplayTitle
-        {
-            get { return string.IsNullOrEmpty(Title) ? "Untitled" : Title; }
-        }
-
-        public new bool IsClosed { get; set; }
     }
 
-    public class SPLimitedWebPartManager
+    public class SPLimitedWebPartManager : IDisposable
     {
+        // System.Web lets only its own manager close a web part; Mono's WebPart keeps IsClosed in this field.
+        static readonly FieldInfo isClosed = typeof(System.Web.UI.WebControls.WebParts.WebPart).GetField("isClosed", BindingFlags.Instance | BindingFlags.NonPublic);
         readonly List<System.Web.UI.WebControls.WebParts.WebPart> webParts = new List<System.Web.UI.WebControls.WebParts.WebPart>();
 
         /// <summary>Creates the page's web parts: a SharePoint WebPart unless the farm file names another type.</summary>
-        internal SPLimitedWebPartManager(IEnumerable<XElement> parts)
+        internal SPLimitedWebPartManager(IEnumerable<XElement> parts, SPWeb web)
         {
+            Web = web;
             foreach (XElement e in parts)
             {
                 string type = (string)e.Attribute("Type");
@@ -32,15 +29,21 @@ namespace Microsoft.SharePoint.WebPartPages
                     : (System.Web.UI.WebControls.WebParts.WebPart)Activator.CreateInstance(Type.GetType(type, true));
                 part.Title = (string)e.Attribute("Title");
                 part.Hidden = (bool?)e.Attribute("Hidden") == true;
-                if (part is WebPart)
-                    ((WebPart)part).IsClosed = (bool?)e.Attribute("Closed") == true;
+                isClosed.SetValue(part, (bool?)e.Attribute("Closed") == true);
                 webParts.Add(part);
             }
         }
 
+        /// <summary>The page's web, opened by the manager for itself: its Dispose leaves it open.</summary>
+        public SPWeb Web { get; private set; }
+
         public IList<System.Web.UI.WebControls.WebParts.WebPart> WebParts
         {
             get { return webParts; }
+        }
+
+        public void Dispose()
+        {
         }
     }
 }

@@ -99,7 +99,7 @@ namespace SharePointHost
             SPFeatureReceiver receiver = Create<SPFeatureReceiver>(receiverType);
             SPWeb web = OpenWeb(webUrl);
             receiver.FeatureActivated(new SPFeatureReceiverProperties { Feature = web.Features.Add(featureId) });
-            web = new SPWeb(web.Element);
+            // SharePoint goes on with the feature's parent web after its receiver has run.
             Print(web);
             Console.WriteLine("Features: " + string.Join(", ", web.Features.Select(f => f.DefinitionId)));
         }
@@ -114,7 +114,10 @@ namespace SharePointHost
             Console.WriteLine("SiteLogoUrl: " + web.SiteLogoUrl);
         }
 
-        /// <summary>Runs an ASP.NET application over a folder holding bin/ and the parts' _CONTROLTEMPLATES, and renders the web part there.</summary>
+        /// <summary>
+        /// Runs an ASP.NET application over a folder holding bin/, the parts' _CONTROLTEMPLATES and the
+        /// _layouts folder beside the host (where there is one), and renders the web part there.
+        /// </summary>
         static string Render(string url, string partType, string[] properties)
         {
             string baseDir = AppDomain.CurrentDomain.BaseDirectory;
@@ -124,7 +127,8 @@ namespace SharePointHost
                 Directory.CreateDirectory(Path.Combine(root, "bin"));
                 foreach (string file in Directory.GetFiles(baseDir))
                     File.Copy(file, Path.Combine(root, "bin", Path.GetFileName(file)));
-                foreach (string file in Directory.GetFiles(Path.Combine(baseDir, "_CONTROLTEMPLATES"), "*", SearchOption.AllDirectories))
+                foreach (string file in new[] { "_CONTROLTEMPLATES", "_layouts" }.Where(d => Directory.Exists(Path.Combine(baseDir, d)))
+                    .SelectMany(d => Directory.GetFiles(Path.Combine(baseDir, d), "*", SearchOption.AllDirectories)))
                 {
                     string target = Path.Combine(root, file.Substring(baseDir.Length).TrimStart('/', '\\'));
                     Directory.CreateDirectory(Path.GetDirectoryName(target));

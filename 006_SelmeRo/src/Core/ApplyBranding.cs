@@ -12,29 +12,27 @@ namespace SelmeRo.Core
             // branded.
             if (!web.IsRootWeb && !UnhandledTemplate(web.WebTemplate))
             {
-                // The parent web is disposed on leaving this block; the child web stays open for
-                // the caller.
-                using (SPWeb parentWeb = web.ParentWeb)
+                // The parent web belongs to the child web, which disposes it; the child web stays
+                // open for the caller.
+                SPWeb parentWeb = web.ParentWeb;
+                web.AllowUnsafeUpdates = true;
+                web.MasterUrl = parentWeb.MasterUrl;
+                web.CustomMasterUrl = parentWeb.CustomMasterUrl;
+
+                // A failure while applying the theme or logo is ignored, so the master page
+                // changes are still saved.
+                try
                 {
-                    web.AllowUnsafeUpdates = true;
-                    web.MasterUrl = parentWeb.MasterUrl;
-                    web.CustomMasterUrl = parentWeb.CustomMasterUrl;
-
-                    // A failure while applying the theme or logo is ignored, so the master page
-                    // changes are still saved.
-                    try
-                    {
-                        //inherit branding
-                        web.ApplyTheme(parentWeb.Theme);
-                        web.SiteLogoUrl = parentWeb.SiteLogoUrl;
-                    }
-                    catch (Exception)
-                    {
-                    }
-
-                    web.Update();
-                    web.AllowUnsafeUpdates = false;
+                    //inherit branding
+                    web.ApplyTheme(parentWeb.Theme);
+                    web.SiteLogoUrl = parentWeb.SiteLogoUrl;
                 }
+                catch (Exception)
+                {
+                }
+
+                web.Update();
+                web.AllowUnsafeUpdates = false;
             }
         }
         public static bool UnhandledTemplate(string Template)

@@ -18,19 +18,19 @@ namespace SelmeRo.ApplyBranding.Features.Feature1
     {
         public override void FeatureActivated(SPFeatureReceiverProperties properties)
         {
-            using (SPWeb web = (SPWeb)properties.Feature.Parent)
-            {
-                // The branding is applied once, when the feature is activated on a web.
-                Core.ApplyBranding.SetMasterPage((SPWeb)properties.Feature.Parent);
+            // The feature's parent web belongs to SharePoint, which goes on using it, so it is
+            // not disposed here.
+            SPWeb web = (SPWeb)properties.Feature.Parent;
+            // The branding is applied once, when the feature is activated on a web.
+            Core.ApplyBranding.SetMasterPage((SPWeb)properties.Feature.Parent);
 
-                //Remvoing feature so not far whenever SPSITE is opened.
-                web.AllowUnsafeUpdates = true;
-                // The feature removes itself after running, so the branding is not applied again
-                // later.
-                web.Features.Remove(properties.Feature.DefinitionId);
-                web.Update();
-                web.AllowUnsafeUpdates = false;
-            }
+            //Remvoing feature so not far whenever SPSITE is opened.
+            web.AllowUnsafeUpdates = true;
+            // The feature removes itself after running, so the branding is not applied again
+            // later.
+            web.Features.Remove(properties.Feature.DefinitionId);
+            web.Update();
+            web.AllowUnsafeUpdates = false;
         }
     }
 }
