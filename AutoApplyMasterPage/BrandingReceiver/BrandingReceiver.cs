@@ -40,12 +40,12 @@ namespace AutoApplyMasterPage.BrandingReceiver
 
                 // On a top-level site ParentWeb is null, so the next lines throw and the catch
                 // leaves the site unchanged.
-                SPWeb parwebt = web.ParentWeb;
+                SPWeb parentWeb = web.ParentWeb;
                 // Unsafe updates are switched on only around Update and turned off again once it
                 // succeeds.
                 web.AllowUnsafeUpdates = true;
-                web.MasterUrl = parwebt.MasterUrl;
-                web.CustomMasterUrl = parwebt.CustomMasterUrl;
+                web.MasterUrl = parentWeb.MasterUrl;
+                web.CustomMasterUrl = parentWeb.CustomMasterUrl;
                 web.Update();
                 web.AllowUnsafeUpdates = false;
                 // The parent web belongs to the child web, which disposes it, so it is not
