@@ -22,7 +22,7 @@ namespace SelmeRo.ApplyBranding.Features.Feature1
             // not disposed here.
             SPWeb web = (SPWeb)properties.Feature.Parent;
             // The branding is applied once, when the feature is activated on a web.
-            Core.ApplyBranding.SetMasterPage((SPWeb)properties.Feature.Parent);
+            Core.ApplyBranding.SetMasterPage(web);
 
             //Remvoing feature so not far whenever SPSITE is opened.
             web.AllowUnsafeUpdates = true;
