@@ -62,7 +62,7 @@ namespace SilverlightViewer.WebPart
         // Visual Studio might automatically update this path when you change the Visual Web Part project item.
         private const string _ascxPath = @"~/_CONTROLTEMPLATES/SilverlightViewer/slviewer/VisualWebPart1UserControl.ascx";
 
-        string someText;
+        string silverlightPath;
 
         /// <summary>
         /// Personalizable stores the location per page or user, and WebBrowsable exposes it in the
@@ -71,8 +71,8 @@ namespace SilverlightViewer.WebPart
         [WebBrowsable(true), Category("Silverlight Settings"), Personalizable(), WebDisplayName("File location")]
         public string SlViewer
         {
-            get { return someText; }
-            set { someText = value; }
+            get { return silverlightPath; }
+            set { silverlightPath = value; }
         }
 
         protected override void CreateChildControls()
