@@ -118,23 +118,23 @@ namespace Talsalin.SP2007.Report
         /// <summary>
         /// check a string to see if it is undefined and substitute an empty value if so
         /// </summary>
-        /// <param name="Object"></param>
+        /// <param name="value"></param>
         /// <returns></returns>
-        private static string GetVal(string Object)
+        private static string GetVal(string value)
         {
             // Null and empty both come back as "", so concatenation never writes the word null.
-            if (String.IsNullOrEmpty(Object)) { return ""; } else { return Object;}
+            if (String.IsNullOrEmpty(value)) { return ""; } else { return value;}
         }
 
         /// <summary>
         /// check a nullable bool to see if it is set and substitute false if not
         /// </summary>
-        /// <param name="Object"></param>
+        /// <param name="value"></param>
         /// <returns></returns>
-        private static bool GetVal(Nullable<bool> Object)
+        private static bool GetVal(Nullable<bool> value)
         {
             // An unset value is reported as false.
-            if (!Object.HasValue) { return false; } else { return Convert.ToBoolean(Object); }
+            if (!value.HasValue) { return false; } else { return value.Value; }
         }
 
         /// <summary>
