@@ -218,8 +218,6 @@ namespace ExtendedTreeView.ExtendedTreeView
                                     }
                                     finally
                                     {
-                                        string rawURL = this.Context.Request.RawUrl;
-                                        string rootURL = this.Context.Request.Url.Host;
                                         if (itemToBeExpanded != null)
                                         {
                                             TreeView.Nodes.Add(itemToBeExpanded);
@@ -315,9 +313,8 @@ namespace ExtendedTreeView.ExtendedTreeView
                 // The web path is mapped to the server's layouts folder and read there. If the read
                 // fails, the catch leaves the built-in ignore list as it is.
                 var text = System.IO.File.ReadAllText(this.Context.Server.MapPath("/_layouts/ExtendedTreeView/IgnoredFields.txt"));
-            string txt = text;
             // The file holds a comma-separated list of titles.
-            string[] words = txt.Split(',');
+            string[] words = text.Split(',');
             foreach (string s in words)
             {
                 //Trim whitespace
@@ -381,8 +378,8 @@ namespace ExtendedTreeView.ExtendedTreeView
                     string group = "";
                     // The count of 5 caps the split at five pieces, so a view with more than four
                     // GroupBy blocks leaves the rest in the last piece.
-                    string[] test = schemaXml.Split(separator, 5, StringSplitOptions.None);
-                    foreach (string item in test)
+                    string[] groupByBlocks = schemaXml.Split(separator, 5, StringSplitOptions.None);
+                    foreach (string item in groupByBlocks)
                     {
                         if (item.Contains("GroupBy"))
                         {
@@ -556,12 +553,12 @@ namespace ExtendedTreeView.ExtendedTreeView
                             fieldNode = new TreeNode(f.Title, "MetadataField", "/_layouts/images/mdnfieldlabel.png");
                             fieldNode.NavigateUrl = node.NavigateUrl;
                             fieldNode.Target = "_self";
-                            DataTable Built = new DataTable("Table");
-                            Built.Columns.Add("Value");
-                            Built.Columns.Add("URL");
-                            Built.Columns.Add("Type");
-                            Built.Columns.Add("Target");
-                            Built.Columns.Add("ImageUrl");
+                            DataTable valueTable = new DataTable("Table");
+                            valueTable.Columns.Add("Value");
+                            valueTable.Columns.Add("URL");
+                            valueTable.Columns.Add("Type");
+                            valueTable.Columns.Add("Target");
+                            valueTable.Columns.Add("ImageUrl");
 
                             string value = "";
                             //Parsing each of the Filter column values
@@ -620,12 +617,11 @@ namespace ExtendedTreeView.ExtendedTreeView
                                     NavigateUrlTemp.Append("&FilterValue1=" + value + "&TreeField=" + internalField + "&TreeView=" + f.Title);
                                     NavigateUrlTemp.Append("&OverrideScope=RecursiveAll&ProcessQStringToCAML=1");
                                     value = Uri.UnescapeDataString(value);
-                                    object[] temp = { value, NavigateUrlTemp.ToString(), "MetadataTag", "_self", "/_layouts/images/mdnvalue.png" };
-                                    Built.Rows.Add(temp);
+                                    valueTable.Rows.Add(value, NavigateUrlTemp.ToString(), "MetadataTag", "_self", "/_layouts/images/mdnvalue.png");
                                 }
                             }
                             //Add unique values of renderable Metadata Columns to TreeView.
-                            DataView dv = new DataView(Built);
+                            DataView dv = new DataView(valueTable);
 
                             string[] columns = { "Value", "URL", "Type", "Target", "ImageUrl" };
                             // The distinct pass compares all five columns. The URL is built from
@@ -644,7 +640,7 @@ namespace ExtendedTreeView.ExtendedTreeView
                                     // Doubling single quotes keeps a value like O'Brien valid
                                     // inside the DataTable.Select expression ('O''Brien'). The
                                     // match count is the number of items holding that value.
-                                    DataRow[] countRows = Built.Select("Value = '" + row["Value"].ToString().Replace("'", "''") + "'");
+                                    DataRow[] countRows = valueTable.Select("Value = '" + row["Value"].ToString().Replace("'", "''") + "'");
                                     // The node text is the value followed by its item count, e.g.
                                     // "Finance [3]".
                                     TreeNode childTemp = new TreeNode(row["Value"].ToString() + " [" + countRows.Length.ToString() + "]", row["Type"].ToString(), row["ImageUrl"].ToString(), row["URL"].ToString(), row["Target"].ToString());
@@ -676,7 +672,6 @@ namespace ExtendedTreeView.ExtendedTreeView
                                 }
                                 else
                                 {
-                                    fieldNode.Text = fieldNode.Text;
                                     fieldNode.ToolTip = fieldNode.Text;
                                     node.ChildNodes.Add(fieldNode);
                                 }
@@ -814,7 +809,7 @@ namespace ExtendedTreeView.ExtendedTreeView
                     // its title.
                     if (column.Caption == field.InternalName || column.Caption == field.Title)
                     {
-                        string[] desiredColumns = { column.ColumnName.ToString() };
+                        string[] desiredColumns = { column.ColumnName };
                         hasMatch = true;
                         // The distinct table holds one row per value of the matched column, its
                         // only column, which the rows below read by index.
@@ -881,22 +876,22 @@ namespace ExtendedTreeView.ExtendedTreeView
 
                 try
                 {
-            TreeNode newtree = null;
+            TreeNode headingNode = null;
                 //For each node in the quick launch collection
                 foreach (SPNavigationNode quickLaunchnode in quicklaunchnodes)
                 {
                       // Only two levels of the quick launch are copied: each heading and its
                       // direct links.
-                      newtree = new TreeNode(quickLaunchnode.Title, "QuickLaunch", "/_layouts/images/ADDTOFAVORITES.gif", quickLaunchnode.Url, "_self");
+                      headingNode = new TreeNode(quickLaunchnode.Title, "QuickLaunch", "/_layouts/images/ADDTOFAVORITES.gif", quickLaunchnode.Url, "_self");
                       //Add all their subchildren as well
                       foreach (SPNavigationNode quickLaunchSubNode in quickLaunchnode.Children)
                       {
                           TreeNode tempChild = new TreeNode(quickLaunchSubNode.Title, "QuickLaunch", "/_layouts/images/ADDTOFAVORITES.gif", quickLaunchSubNode.Url, "_self");
-                          newtree.ChildNodes.Add(tempChild);
+                          headingNode.ChildNodes.Add(tempChild);
                       }
 
                       
-                    treeNodes.Add(newtree);
+                    treeNodes.Add(headingNode);
                 }
             }
         catch (Exception e)
@@ -948,11 +943,11 @@ namespace ExtendedTreeView.ExtendedTreeView
                 }
             if (hasChildren)
             {
-                System.Web.UI.IHierarchicalEnumerable htmlNodes = node.GetChildren();                
+                System.Web.UI.IHierarchicalEnumerable childItems = node.GetChildren();                
                
-                    if (htmlNodes != null)
+                    if (childItems != null)
                     {
-                        foreach (object item in htmlNodes)
+                        foreach (object item in childItems)
                         {
                             // Children are resolved through _dataItems, so InitDataSourceControl
                             // must run before any ConvertNode call.
