@@ -52,8 +52,6 @@ namespace SharepointUpload
             InitializeComponent();
             GridLength fileButtonMenuSize = new GridLength(0);
             actionRow.Height = fileButtonMenuSize;
-            TreeViewItem processed = new TreeViewItem();
-            TreeViewItem root = new TreeViewItem();
             context = ClientContext.Current;
             context = new ClientContext("http://sharepoint.example/");            
             site = context.Site;
@@ -320,7 +318,6 @@ namespace SharepointUpload
             switch (field.FieldTypeKind.ToString())
             {
                 case "Lookup":
-                    FieldLookup lookup = (FieldLookup)field;
                     contentFields.RowDefinitions.Add(row);
                     fieldLabel.Content = field.Title;
                     Grid.SetRow(fieldLabel, rowCount);
@@ -380,8 +377,7 @@ namespace SharepointUpload
                     string[] multiStrings = multi.Choices;
                     for (int i = 0; i < multiStrings.Length; i++)
                     {
-                        string choiceString = multiStrings[i];
-                        multiCmbo.Items.Add(choiceString);
+                        multiCmbo.Items.Add(multiStrings[i]);
                     }
                     uiCollection.Add(multiCmbo);
                     TextBox multiCustom = new TextBox();
@@ -715,7 +711,6 @@ namespace SharepointUpload
             {
                 foreach (Field curField in fields)
                 {
-                    string fieldType = curField.TypeDisplayName;
                     var fieldObj = this.contentFields.FindName(curField.Title);
 
                     if (fieldObj != null)
@@ -779,7 +774,6 @@ namespace SharepointUpload
         {
             foreach (Field curField in fields)
             {
-                string fieldType = curField.TypeDisplayName;
                 var fieldObj = this.contentFields.FindName(curField.Title);
 
                 if (fieldObj != null)
